@@ -145,5 +145,28 @@ namespace MuLauncher.Client
                 }
             }
         }
+
+        /// <summary>
+        /// Patches the game folder and then starts the game. The button stays disabled while it
+        /// works; any failure is shown and the button comes back.
+        /// </summary>
+        private async void BtnPlay_Click(object sender, RoutedEventArgs e)
+        {
+            BtnPlay.IsEnabled = false;
+            try
+            {
+                await _updateManager.CheckAndUpdateAsync(_config.PatchListUrl);
+                _gameService.LaunchGame(_config.MainExePath);
+            }
+            catch (Exception ex)
+            {
+                LauncherDiagnosticLog.Write($"[Play] Error al actualizar o iniciar el juego: {ex}");
+                MessageBox.Show($"No se pudo iniciar el juego.\n{ex.Message}", "Jugar", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                BtnPlay.IsEnabled = true;
+            }
+        }
     }
 }
