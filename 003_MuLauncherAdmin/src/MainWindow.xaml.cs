@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using MuLauncher.Admin.Services;
-using MuLauncher.Core.Security;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
@@ -32,7 +31,7 @@ public partial class MainWindow
             // and 2.4 s in total between calls.
             if (i > 1) await Task.Delay(1200 * (i - 1)); // 1.2s, 2.4s, ...
             last = await cpanel.TryGetQuotaAsync(hosts);
-            if (last.Status is CpanelQuotaStatus.Ok or CpanelQuotaStatus.Redacted)
+            if (last.Status is CpanelQuotaStatus.Success or CpanelQuotaStatus.Unlimited)
                 return last; // Success
             
             // If it's 401 but looks like a WAF block, retry anyway
