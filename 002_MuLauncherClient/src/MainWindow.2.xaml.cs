@@ -41,7 +41,7 @@ namespace MuLauncher.Client
             panel.BorderThickness = new Thickness(1);
             if (!string.IsNullOrWhiteSpace(borderHex))
             {
-                SetColor(panel, borderHex, isBackground: false, full: true);
+                SetColor(panel, borderHex, isBackground: false, isBorder: true);
             }
         }
 
@@ -403,6 +403,8 @@ namespace MuLauncher.Client
                     return false;
                 }
 
+                // El script espera a que este proceso termine para copiar los archivos y reiniciar.
+                Application.Current.Shutdown();
                 return true;
             }
             catch (Exception ex)

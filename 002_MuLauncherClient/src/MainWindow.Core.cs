@@ -14,17 +14,10 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using MuLauncher.UI;
 using Microsoft.Web.WebView2.Core;
-using MuLauncher.Services;
-using UiPopup = Launcher.Client.UI.CustomPopup;
-using UiPopupButtons = Launcher.Client.UI.PopupButtons;
-using UiPopupIcon = Launcher.Client.UI.PopupIcon;
-using UiPopupResult = Launcher.Client.UI.PopupResult;
 
 namespace MuLauncher.Client
 {
-    using Launcher.Client.Models;
     using MuLauncher;
 
     public partial class MainWindow : Window
@@ -322,7 +315,7 @@ namespace MuLauncher.Client
             }
 
             var items = UseAzorCmsRanking()
-                ? ParseAzorResetRankingHtml(html, _newsConfig.ResetRankingCount)
+                ? ParseSydanorResetRankingHtml(html, _newsConfig.ResetRankingCount)
                 : ParseResetRankingHtml(html, _newsConfig.ResetRankingCount);
             if (items.Count == 0)
             {
@@ -382,7 +375,7 @@ namespace MuLauncher.Client
             }
 
             var items = UseAzorCmsRanking()
-                ? ParseAzorGuildRankingHtml(html, _newsConfig.GuildRankingCount, requestUrl)
+                ? ParseSydanorGuildRankingHtml(html, _newsConfig.GuildRankingCount, requestUrl)
                 : ParseGuildRankingHtml(html, _newsConfig.GuildRankingCount, requestUrl);
             if (items.Count == 0)
             {
@@ -436,7 +429,7 @@ namespace MuLauncher.Client
             }
 
             var items = UseAzorCmsRanking()
-                ? ParseAzorMasterRankingHtml(html, _newsConfig.MasterRankingCount)
+                ? ParseSydanorMasterRankingHtml(html, _newsConfig.MasterRankingCount)
                 : ParseMasterRankingHtml(html, _newsConfig.MasterRankingCount);
             if (items.Count == 0)
             {

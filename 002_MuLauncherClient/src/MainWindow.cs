@@ -22,9 +22,6 @@ using MuLauncher.Core.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ModelLauncherConfig = MuLauncher.Core.Models.LauncherConfig;
-using ModelClientMetadata = MuLauncher.Core.Models.ClientMetadata;
-using ModelLocalLauncherMetadata = MuLauncher.Core.Models.LocalLauncherMetadata;
-using MuLauncher.Client.Launcher;
 
 namespace MuLauncher.Client
 {
