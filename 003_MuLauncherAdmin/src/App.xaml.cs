@@ -85,4 +85,13 @@ namespace MuLauncher.Admin
             return null;
         }
     }
+
+    public partial class App : Application
+    {
+        // Registro de información del Administrador; va al mismo log de diagnóstico.
+        public static void LogInfo(string message)
+        {
+            Services.AdminDiagnosticLog.Write(message);
+        }
+    }
 }

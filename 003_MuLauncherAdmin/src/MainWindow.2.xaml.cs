@@ -19,7 +19,6 @@ using System.Windows.Threading;
 using MediaColor = System.Windows.Media.Color;
 using WpfColor = System.Windows.Media.Color; // Alias for the WPF Color
 
-using static MuLauncher.Admin.PreviewConstants;
 using System.Runtime.CompilerServices;
 
 namespace MuLauncher.Admin

@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using System.Net.Http;
-using MuLauncher.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -153,7 +153,7 @@ public partial class MainWindow : Window
             // Back on the UI thread after await, so the label can be set directly.
             LblStatus.Text = $"Manifiesto generado: {result.Count} archivos.";
             MessageBox.Show(string.Format(
-                GetString("MsgPatchGenerated", "¡Listo!\n\nArchivos generados en:\n{0}\n\n1. manifest.json\n2. {1}\n\nPara subirlos al servidor usa \"Subir Archivos al Servidor\"."),
+                GetResourceText("MsgPatchGenerated", "¡Listo!\n\nArchivos generados en:\n{0}\n\n1. manifest.json\n2. {1}\n\nPara subirlos al servidor usa \"Subir Archivos al Servidor\"."),
                 result.OutputDir, result.ZipFileName));
         }
         catch (Exception ex)

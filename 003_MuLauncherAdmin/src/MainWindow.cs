@@ -115,7 +115,7 @@ namespace MuLauncher.Admin
                 if (lastPatch is null)
                 {
                     MessageBox.Show(
-                        GetString("MsgNoPatchGenerated", "No hay un parche generado. Primero usa el botón \"Generar Parche y Manifiesto\"."));
+                        GetResourceText("MsgNoPatchGenerated", "No hay un parche generado. Primero usa el botón \"Generar Parche y Manifiesto\"."));
                     return;
                 }
 

@@ -88,6 +88,7 @@ public partial class MainWindow
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(mapped, Newtonsoft.Json.Formatting.Indented);
             File.WriteAllText(SettingsFile, json);
             MessageBox.Show("Configuración guardada correctamente.");
+            _ = ValidateLicenseAsync();
         }
         catch (Exception ex)
         {
@@ -780,6 +781,7 @@ public partial class MainWindow
         {
             AdjustWindowSizeForCurrentTab(MainTabs.SelectedItem as TabItem);
         }
+        _ = ValidateLicenseAsync();
     }
 
     private void EnsureButtonStylesLoaded()
