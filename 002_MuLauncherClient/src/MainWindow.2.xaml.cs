@@ -270,16 +270,6 @@ namespace MuLauncher.Client
             return new Version(version.Major, version.Minor, build, revision);
         }
 
-        private bool IsValidDomain(string domain)
-        {
-            if (string.IsNullOrWhiteSpace(domain))
-            {
-                return false;
-            }
-
-            return Regex.IsMatch(domain, @"^[a-zA-Z0-9.-]+(:[0-9]+)?$");
-        }
-
         private void RunLicenseValidationTests()
         {
             if (!IsValidDomain("launcher.midominio.com"))

@@ -358,51 +358,6 @@ namespace MuLauncher.Client
             };
         }
 
-        private Brush GetBrushFromHex(string color, Brush fallback)
-        {
-            if (!string.IsNullOrWhiteSpace(color))
-            {
-                try
-                {
-                    // Accepts any string BrushConverter reads, such as named colors and #RGB,
-                    // #ARGB, #RRGGBB or #AARRGGBB. Anything unparsable, or a non-solid brush,
-                    // gives the fallback.
-                    var converted = new BrushConverter().ConvertFromString(color) as SolidColorBrush;
-                    if (converted != null) return converted;
-                }
-                catch
-                {
-                }
-            }
-
-            return fallback;
-        }
-
-        private Brush CreateRankingBackground(string hexColor, int opacityPercent)
-        {
-            var parsed = GetBrushFromHex(hexColor, Brushes.Transparent) as SolidColorBrush;
-            if (parsed == null) return Brushes.Transparent;
-
-            var safeOpacity = Math.Clamp(opacityPercent, 0, 100);
-            // Any alpha already in the parsed color is replaced. 40 percent gives round(102.0) =
-            // 102, 50 percent gives round(127.5) = 128 under midpoint-to-even rounding, and values
-            // outside 0..100 are clamped first.
-            var alpha = (byte)Math.Round(255 * (safeOpacity / 100.0));
-
-            return new SolidColorBrush(Color.FromArgb(alpha, parsed.Color.R, parsed.Color.G, parsed.Color.B));
-        }
-
-        private double GetCollapsedHeight(FrameworkElement header)
-        {
-            // Before the first layout pass ActualHeight is 0, so a fixed 34 is used instead.
-            if (header.ActualHeight > 0)
-            {
-                return header.ActualHeight;
-            }
-
-            return 34;
-        }
-
         private void RankingHeader_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // With no config there is nothing to store the folded state in, so the click is

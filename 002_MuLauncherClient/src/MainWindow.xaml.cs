@@ -149,94 +149,6 @@ namespace MuLauncher.Client
                && config.LauncherWidth == 1080
                && config.LauncherHeight == 720;
 
-        private void ApplyButtonVisualOptions(
-            System.Windows.Controls.Button? button,
-            int bgOpacity,
-            bool hideBorder,
-            string hoverGlowColor,
-            double? fontSize = null,
-            bool disableHoverGlow = false,
-            bool enableTextZoom = false)
-        {
-            if (button == null) return;
-
-            // The opacity is stored as a 0–100 percentage and applied as 0–1. For example, 150
-            // becomes 100 and then 1.0, and -5 becomes 0 and then 0.0.
-            int normalizedOpacity = Math.Clamp(bgOpacity, 0, 100);
-            ButtonVisualOptions.SetBackgroundOpacity(button, normalizedOpacity / 100.0);
-            ButtonVisualOptions.SetHideBorder(button, hideBorder);
-            ButtonVisualOptions.SetHoverGlowBrush(button, GetButtonOptionBrushFromHex(hoverGlowColor, Brushes.Transparent));
-            ButtonVisualOptions.SetEnableHoverGlow(button, !disableHoverGlow);
-            ButtonVisualOptions.SetEnableTextZoom(button, enableTextZoom);
-
-            if (hideBorder)
-            {
-                button.BorderBrush = Brushes.Transparent;
-                button.BorderThickness = new Thickness(0);
-            }
-            else
-            {
-                // Clearing the values, rather than setting them, restores the style or template
-                // values after a hidden border is turned off.
-                button.ClearValue(System.Windows.Controls.Button.BorderBrushProperty);
-                button.ClearValue(System.Windows.Controls.Button.BorderThicknessProperty);
-            }
-
-            // A null, zero or negative size leaves the button's current font size in place.
-            if (fontSize.HasValue && fontSize.Value > 0)
-            {
-                button.FontSize = fontSize.Value;
-            }
-
-            ButtonVisualOptions.RefreshButtonVisualState(button);
-            ApplyTemplateVisualOptions(button, normalizedOpacity, hideBorder);
-
-            // The template may not be built yet when this runs during construction. Applying again
-            // at Loaded priority makes the opacity and border settings reach the named template
-            // parts once they exist.
-            button.Dispatcher.BeginInvoke(new Action(() => ApplyTemplateVisualOptions(button, normalizedOpacity, hideBorder)), System.Windows.Threading.DispatcherPriority.Loaded);
-        }
-
-        private static void ApplyTemplateVisualOptions(
-            System.Windows.Controls.Button button,
-            int opacityPercent,
-            bool hideBorder)
-        {
-            // FindName only returns template parts after the template is applied. Parts that are
-            // missing, or of another type, are skipped.
-            button.ApplyTemplate();
-
-            if (button.Template.FindName("backgroundLayer", button) is Border backgroundLayer)
-            {
-                backgroundLayer.Opacity = opacityPercent / 100.0;
-            }
-
-            if (button.Template.FindName("border", button) is Border baseBorder)
-            {
-                if (hideBorder)
-                {
-                    baseBorder.BorderThickness = new Thickness(0);
-                    baseBorder.BorderBrush = Brushes.Transparent;
-                }
-                else
-                {
-                    baseBorder.ClearValue(Border.BorderThicknessProperty);
-                    baseBorder.ClearValue(Border.BorderBrushProperty);
-                }
-            }
-
-            if (button.Template.FindName("glow", button) is Border glow)
-            {
-                // The glow border always goes back to its template thickness. Only its brush is
-                // set through ButtonVisualOptions.
-                glow.ClearValue(Border.BorderThicknessProperty);
-            }
-
-            // The hover effect is applied again for the current mouse state, so a button already
-            // under the cursor reflects the new settings.
-            ButtonVisualOptions.ApplyHoverEffects(button, button.IsMouseOver);
-        }
-
         private void ApplyConfiguredButtonVisuals()
         {
             var config = _config;
@@ -277,28 +189,6 @@ namespace MuLauncher.Client
                 config.OptionsButtonFontSize,
                 config.OptionsButtonDisableHoverGlow,
                 config.OptionsButtonEnableTextZoom);
-        }
-
-        private SolidColorBrush? GetButtonOptionBrushFromHex(string? color, Brush fallback)
-        {
-            if (!string.IsNullOrWhiteSpace(color))
-            {
-                try
-                {
-                    if (new BrushConverter().ConvertFromString(color) is SolidColorBrush brush)
-                    {
-                        return brush;
-                    }
-                }
-                catch
-                {
-                    // ignore invalid color input and fall back below
-                }
-            }
-
-            // Invalid or blank colors, and fallbacks that are not solid brushes, all end up as
-            // Transparent, so a brush is always returned.
-            return fallback as SolidColorBrush ?? Brushes.Transparent;
         }
 
         private void ApplyCustomVideos()
@@ -732,19 +622,5 @@ setTimeout(() => {{
 </html>";
         }
 
-        private static string FormatVersion(System.Version? version)
-        {
-            // A null version is shown as "1.0".
-            if (version is null)
-                return "1.0";
-
-            if (version.Revision > 0)
-                return version.ToString(4);
-
-            if (version.Build > 0)
-                return version.ToString(3);
-
-            return version.ToString(2);
-        }
     }
 }

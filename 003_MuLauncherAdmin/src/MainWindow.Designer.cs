@@ -592,97 +592,6 @@ namespace MuLauncher.Admin
 
         #region Button visual options (ButtonVisualOptions attached properties)
 
-        private void ApplyButtonVisualOptions(
-            Button? button,
-            int bgOpacity,
-            bool hideBorder,
-            string hoverGlowColor,
-            double? fontSize = null,
-            bool disableHoverGlow = false,
-            bool enableTextZoom = false)
-        {
-            if (button == null) return;
-
-            int normalizedOpacity = Math.Clamp(bgOpacity, 0, 100);
-            ButtonVisualOptions.SetBackgroundOpacity(button, normalizedOpacity / 100.0);
-            ButtonVisualOptions.SetHideBorder(button, hideBorder);
-            ButtonVisualOptions.SetHoverGlowBrush(button, GetButtonOptionBrushFromHex(hoverGlowColor, Brushes.Transparent));
-            ButtonVisualOptions.SetEnableHoverGlow(button, !disableHoverGlow);
-            ButtonVisualOptions.SetEnableTextZoom(button, enableTextZoom);
-
-            if (hideBorder)
-            {
-                button.BorderBrush = Brushes.Transparent;
-                button.BorderThickness = new Thickness(0);
-            }
-            else
-            {
-                button.ClearValue(Button.BorderBrushProperty);
-                button.ClearValue(Button.BorderThicknessProperty);
-            }
-
-            if (fontSize.HasValue && fontSize.Value > 0)
-            {
-                button.FontSize = fontSize.Value;
-            }
-
-            ButtonVisualOptions.RefreshButtonVisualState(button);
-            ApplyTemplateVisualOptions(button, normalizedOpacity, hideBorder);
-            // Applied again once the template parts exist, for a button styled before it is shown.
-            button.Dispatcher.BeginInvoke(new Action(() => ApplyTemplateVisualOptions(button, normalizedOpacity, hideBorder)), System.Windows.Threading.DispatcherPriority.Loaded);
-        }
-
-        private static void ApplyTemplateVisualOptions(Button button, int opacityPercent, bool hideBorder)
-        {
-            button.ApplyTemplate();
-
-            if (button.Template?.FindName("backgroundLayer", button) is Border backgroundLayer)
-            {
-                backgroundLayer.Opacity = opacityPercent / 100.0;
-            }
-
-            if (button.Template?.FindName("border", button) is Border baseBorder)
-            {
-                if (hideBorder)
-                {
-                    baseBorder.BorderThickness = new Thickness(0);
-                    baseBorder.BorderBrush = Brushes.Transparent;
-                }
-                else
-                {
-                    baseBorder.ClearValue(Border.BorderThicknessProperty);
-                    baseBorder.ClearValue(Border.BorderBrushProperty);
-                }
-            }
-
-            if (button.Template?.FindName("glow", button) is Border glow)
-            {
-                glow.ClearValue(Border.BorderThicknessProperty);
-            }
-
-            ButtonVisualOptions.ApplyHoverEffects(button, button.IsMouseOver);
-        }
-
-        private SolidColorBrush GetButtonOptionBrushFromHex(string? color, Brush fallback)
-        {
-            if (!string.IsNullOrWhiteSpace(color))
-            {
-                try
-                {
-                    if (new BrushConverter().ConvertFromString(color) is SolidColorBrush brush)
-                    {
-                        return brush;
-                    }
-                }
-                catch
-                {
-                    // An invalid colour falls back below.
-                }
-            }
-
-            return fallback as SolidColorBrush ?? Brushes.Transparent;
-        }
-
         private int GetButtonBackgroundOpacityPercent(Button? button) =>
             button == null ? 100 : (int)Math.Round(ButtonVisualOptions.GetBackgroundOpacity(button) * 100);
 
@@ -716,39 +625,8 @@ namespace MuLauncher.Admin
 
         #region Previews
 
-        private Brush GetBrushFromHex(string color, Brush fallback)
-        {
-            if (!string.IsNullOrWhiteSpace(color))
-            {
-                try
-                {
-                    if (new BrushConverter().ConvertFromString(color) is SolidColorBrush converted) return converted;
-                }
-                catch
-                {
-                }
-            }
-
-            return fallback;
-        }
-
         private SolidColorBrush GetSolidBrushFromHex(string color, SolidColorBrush fallback) =>
             GetBrushFromHex(color, fallback) as SolidColorBrush ?? fallback;
-
-        private Brush CreateRankingBackground(string hexColor, int opacityPercent)
-        {
-            if (GetBrushFromHex(hexColor, Brushes.Transparent) is not SolidColorBrush parsed) return Brushes.Transparent;
-
-            // The opacity replaces any alpha of the colour.
-            var alpha = (byte)Math.Round(255 * (Math.Clamp(opacityPercent, 0, 100) / 100.0));
-            return new SolidColorBrush(Color.FromArgb(alpha, parsed.Color.R, parsed.Color.G, parsed.Color.B));
-        }
-
-        private double GetCollapsedHeight(FrameworkElement header)
-        {
-            // Before the first layout pass ActualHeight is 0, so a fixed 34 is used instead.
-            return header.ActualHeight > 0 ? header.ActualHeight : 34;
-        }
 
         private List<RankingRow> BuildResetRankingPreview(int count)
         {

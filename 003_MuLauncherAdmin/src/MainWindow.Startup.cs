@@ -273,31 +273,6 @@ public partial class MainWindow
         return value.Trim().ToLowerInvariant();
     }
 
-    private bool IsValidDomain(string domain)
-    {
-        if (string.IsNullOrWhiteSpace(domain))
-        {
-            return false;
-        }
-
-        return Regex.IsMatch(domain, @"^[a-zA-Z0-9.-]+(:[0-9]+)?$");
-    }
-
-    private static string FormatVersion(Version? version)
-    {
-        // A null version is shown as "1.0".
-        if (version is null)
-            return "1.0";
-
-        if (version.Revision > 0)
-            return version.ToString(4);
-
-        if (version.Build > 0)
-            return version.ToString(3);
-
-        return version.ToString(2);
-    }
-
     // -----------------------------------------------------------------------
     // Fondo unificado (Default/HD: JPG, JPEG o BMP; 1080x720 Fondo Transparente: PNG)
     // -----------------------------------------------------------------------
