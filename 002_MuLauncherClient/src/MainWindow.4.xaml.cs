@@ -253,8 +253,6 @@ namespace MuLauncher.Client
                 }
             };
 
-            newBtn.PreviewMouseLeftButtonDown += (s, e) => e.Handled = true;
-            newBtn.PreviewMouseLeftButtonUp += (s, e) => e.Handled = false;
             newBtn.Click += SocialButton_Click;
             
             panel.Children.Add(newBtn);
@@ -339,7 +337,7 @@ namespace MuLauncher.Client
 
         private void SetupMarquee()
         {
-            if (_newsConfig == null || string.IsNullOrWhiteSpace(_newsConfig.MainMarqueeNews))
+            if (_newsConfig == null || _newsConfig.DisableMarquee || string.IsNullOrWhiteSpace(_newsConfig.MainMarqueeNews))
             {
                 MarqueeBorder.Visibility = Visibility.Collapsed;
                 // Clearing the marquee text also stops the timer, so it does not tick against a

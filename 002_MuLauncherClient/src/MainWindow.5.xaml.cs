@@ -153,6 +153,12 @@ namespace MuLauncher.Client
         private async void BtnPlay_Click(object sender, RoutedEventArgs e)
         {
             BtnPlay.IsEnabled = false;
+            if (PbTotal.Tag is System.Windows.Media.Brush)
+            {
+                // A failed Play left the bar in the error colour; each Play starts from the configured one.
+                PbTotal.ClearValue(Control.ForegroundProperty);
+                SetColor(PbTotal, _config.ProgressBarColor, false);
+            }
             try
             {
                 await _updateManager.CheckAndUpdateAsync(_config.PatchListUrl);
@@ -161,6 +167,8 @@ namespace MuLauncher.Client
             catch (Exception ex)
             {
                 LauncherDiagnosticLog.Write($"[Play] Error al actualizar o iniciar el juego: {ex}");
+                if (PbTotal.Tag is System.Windows.Media.Brush errorBrush)
+                    PbTotal.Foreground = errorBrush;
                 MessageBox.Show($"No se pudo iniciar el juego.\n{ex.Message}", "Jugar", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally

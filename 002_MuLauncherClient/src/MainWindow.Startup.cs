@@ -36,6 +36,8 @@ namespace MuLauncher.Client
             {
                 return;
             }
+            // Play stays disabled in the XAML until the licence check has passed.
+            BtnPlay.IsEnabled = true;
 
             LoadNewsConfig();
             InitializeRankings();
@@ -99,8 +101,8 @@ namespace MuLauncher.Client
         }
 
         /// <summary>
-        /// Fills the mapped news panel with the first NewsMaxItems links of the CMS page that carry
-        /// text.
+        /// Fills the mapped news panel with the first NewsMaxItems links of the CMS page to news
+        /// articles (WebEngine: …/news/&lt;id&gt;/…) that carry text; menu, "#" and javascript: links are left out.
         /// </summary>
         private async Task LoadMappedNewsAsync()
         {
@@ -127,8 +129,11 @@ namespace MuLauncher.Client
                 }
 
                 string title = (WebUtility.HtmlDecode(StripTags(anchor.Groups[2].Value)) ?? "").Trim();
-                string url = ResolveAbsoluteUrl(baseUrl, WebUtility.HtmlDecode(anchor.Groups[1].Value));
-                if (string.IsNullOrWhiteSpace(title) || string.IsNullOrWhiteSpace(url))
+                string href = WebUtility.HtmlDecode(anchor.Groups[1].Value).Trim();
+                string url = ResolveAbsoluteUrl(baseUrl, href);
+                if (string.IsNullOrWhiteSpace(title) || href.StartsWith('#') ||
+                    href.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase) ||
+                    !Regex.IsMatch(url, "/news/[^/?#]+", RegexOptions.IgnoreCase))
                 {
                     continue;
                 }
@@ -213,8 +218,8 @@ namespace MuLauncher.Client
         }
 
         /// <summary>
-        /// WebEngine's server_info cron writes "accounts|characters|guilds|online"; the online count
-        /// is the fourth field. Anything else gives null.
+        /// WebEngine's server_info cron writes a timestamp line, then "accounts|characters|guilds|online";
+        /// the online count is the fourth field. Anything else gives null.
         /// </summary>
         private int? TryParseWebEngineServerInfoCache(string content)
         {
@@ -223,7 +228,8 @@ namespace MuLauncher.Client
                 return null;
             }
 
-            string[] fields = content.Trim().Split('\n')[0].Split('|');
+            // The first line holds the cron's timestamp; the counts are on the line with the '|' fields.
+            string[] fields = (content.Split('\n').FirstOrDefault(line => line.Contains('|')) ?? "").Trim().Split('|');
             return fields.Length >= 4 ? ParseFormattedNumber(fields[3]) : null;
         }
 

@@ -652,6 +652,8 @@ namespace MuLauncher.Client
                 if (textBlock != null)
                     SetColor(textBlock, config.MarqueeFgColor, false);
             }
+            TxtMarquee.FontSize = config.MarqueeFontSize > 0 ? config.MarqueeFontSize : 14;
+            TxtMarquee.FontWeight = config.MarqueeBold ? FontWeights.Bold : FontWeights.Normal;
 
             SetColor(BtnToggleNews, config.DropdownNewsBgColor, true);
             SetColor(BtnToggleNews, config.DropdownNewsFgColor, false);

@@ -35,8 +35,7 @@ public class ConfigCompilerTests
 
         foreach (var p in typeof(LauncherConfig).GetProperties())
         {
-            // MarqueeFontSize and MarqueeBold are written by the admin but not read by the client.
-            if (p.Name is "MarqueeFontSize" or "MarqueeBold" || p.PropertyType.IsGenericType) continue;
+            if (p.PropertyType.IsGenericType) continue;
             Assert.True(Equals(p.GetValue(config), p.GetValue(loaded)), p.Name);
         }
         Assert.Equal(2, loaded.CustomButtons.Count);

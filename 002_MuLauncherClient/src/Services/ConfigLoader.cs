@@ -215,6 +215,8 @@ namespace MuLauncher.Client.Services
                     MarqueeBorderColor = GetStringValue(settingsType, "MarqueeBorderColor"),
                     MarqueeBgOpacity = GetIntValue(settingsType, "MarqueeBgOpacity", 60),
                     MarqueeHideBorder = GetBoolValue(settingsType, "MarqueeHideBorder", false),
+                    MarqueeFontSize = GetIntValue(settingsType, "MarqueeFontSize", 14),
+                    MarqueeBold = GetBoolValue(settingsType, "MarqueeBold", false),
                     DropdownNewsBgColor = GetStringValue(settingsType, "DropdownNewsBgColor"),
                     DropdownNewsFgColor = GetStringValue(settingsType, "DropdownNewsFgColor"),
                     ServerStatusBgColor = GetStringValue(settingsType, "ServerStatusBgColor"),
