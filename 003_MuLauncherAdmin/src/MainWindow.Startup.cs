@@ -22,8 +22,8 @@ public partial class MainWindow
     // Ajustes de la Central (JSON de AdminSettings) junto al ejecutable.
     private static readonly string SettingsFile = Path.Combine(AppPaths.AppDirectory, "admin_settings.json");
 
-    // Archivo de complementos (noticias, redes, rankings) que lee el Launcher desde su carpeta.
-    private const string NewsConfigFile = "news_config.xml";
+    // Archivo de complementos (noticias, redes, rankings) junto al ejecutable; el Launcher lo lee desde su carpeta.
+    private static readonly string NewsConfigFile = Path.Combine(AppPaths.AppDirectory, "news_config.xml");
 
     // Alto de la ventana en la pestaña de updates.
     private const double UpdatesTabMinHeight = 640;
@@ -140,8 +140,12 @@ public partial class MainWindow
     /// </summary>
     private async Task ValidateLicenseAsync()
     {
+        // The stored domain is only sent: until an "ok" reply no job may use it.
+        var sentDomain = _licenseDomainHost ?? "";
+        _licenseDomainHost = "";
         _isGoldLicense = false;
         UpdateTransparentModeLicenseNote();
+        ApplyLicenseDomainToUi();
 
         var user = (TxtLicenseUser.Text ?? "").Trim();
         var pass = TxtLicensePass.Password ?? "";
@@ -165,7 +169,7 @@ public partial class MainWindow
             {
                 ["user"] = user,
                 ["pass"] = pass,
-                ["domain"] = _licenseDomainHost ?? "",
+                ["domain"] = sentDomain,
                 ["client_type"] = "admin"
             });
 
@@ -205,10 +209,7 @@ public partial class MainWindow
         _isGoldLicense = string.Equals(plan, "gold", StringComparison.OrdinalIgnoreCase);
 
         var domain = NormalizeLicenseDomain(reply["domain"]?.ToString() ?? "");
-        if (!string.IsNullOrWhiteSpace(domain))
-        {
-            _licenseDomainHost = domain;
-        }
+        _licenseDomainHost = string.IsNullOrWhiteSpace(domain) ? sentDomain : domain;
 
         var folder = reply["updates_folder"]?.ToString();
         if (!string.IsNullOrWhiteSpace(folder))
@@ -370,11 +371,6 @@ public partial class MainWindow
         else
             RbOptionsThemeWhite.IsChecked = true;
 
-        // El dominio del panel de licencias tiene prioridad; el de la DLL solo se usa si falta.
-        if (string.IsNullOrWhiteSpace(_licenseDomainHost))
-        {
-            TxtLicenseDomain.Text = NormalizeLicenseDomain(config.LicenseDomain);
-        }
         TxtNewsPath.Text = ExtractPathFromUrl(config.NewsUrl, config.LicenseDomain);
         TxtRegisterPath.Text = ExtractPathFromUrl(config.RegisterUrl, config.LicenseDomain);
 

@@ -279,7 +279,7 @@ namespace MuLauncher.Admin
 
         private void UpdateRankingCmsUiState()
         {
-            var sydanor = RbRankingCmsSydanor?.IsChecked == true;
+            var sydanor = RbRankingCmsAzor?.IsChecked == true;
             if (TxtRankingCmsBaseLabel != null)
                 TxtRankingCmsBaseLabel.Visibility = sydanor ? Visibility.Visible : Visibility.Collapsed;
             if (TxtRankingCmsBaseUrl != null)
