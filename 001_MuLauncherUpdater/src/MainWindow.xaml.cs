@@ -51,6 +51,13 @@ namespace MuLauncher.Updater
                     latestVersion = meta.Version;
                     updateUrl = meta.Url;
                 }
+                else if (string.IsNullOrWhiteSpace(latestVersion) || string.IsNullOrWhiteSpace(updateUrl))
+                {
+                    TxtStatus.Text = "No se pudo verificar si hay actualizaciones.";
+                    await Task.Delay(2000);
+                    Environment.Exit(1);
+                    return;
+                }
             }
 
             if (string.IsNullOrWhiteSpace(latestVersion) || string.IsNullOrWhiteSpace(updateUrl))
@@ -143,7 +150,7 @@ namespace MuLauncher.Updater
             {
                 var json = await _http.GetStringAsync(url);
                 if (string.IsNullOrWhiteSpace(json)) return null;
-                var doc = JsonDocument.Parse(json);
+                using var doc = JsonDocument.Parse(json);
                 if (!doc.RootElement.TryGetProperty("version", out var verElement)) return null;
                 if (!doc.RootElement.TryGetProperty("url", out var urlElement)) return null;
                 return new UpdateMeta
@@ -170,8 +177,7 @@ namespace MuLauncher.Updater
                     try
                     {
                         using var response = await _http.GetAsync(candidate, HttpCompletionOption.ResponseHeadersRead);
-                        if (!response.IsSuccessStatusCode)
-                            continue;
+                        response.EnsureSuccessStatusCode();
 
                         var tempFinal = Path.Combine(Path.GetTempPath(), "mu_update_" + Guid.NewGuid().ToString("N") + ".zip");
                         var tempPartial = tempFinal + ".download";
@@ -224,7 +230,7 @@ namespace MuLauncher.Updater
                 if (parsed.Scheme.Equals("http", StringComparison.OrdinalIgnoreCase))
                 {
                     var httpsAlt = new UriBuilder(parsed) { Scheme = "https", Port = parsed.IsDefaultPort ? -1 : parsed.Port }.Uri.ToString();
-                    list.Add(httpsAlt);
+                    list[0] = httpsAlt;
                 }
             }
 

@@ -509,7 +509,7 @@ namespace MuLauncher.Client
                     Scheme = Uri.UriSchemeHttps,
                     Port = uri.IsDefaultPort ? -1 : uri.Port
                 };
-                result.Add(ub.Uri.ToString());
+                result[0] = ub.Uri.ToString();
             }
 
             return result.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
@@ -904,7 +904,7 @@ namespace MuLauncher.Client
                 return;
             }
 
-            if (Uri.TryCreate(value, UriKind.Absolute, out var uri))
+            if (value.Contains("://") && Uri.TryCreate(value, UriKind.Absolute, out var uri))
             {
                 AddCandidatesFromAbsoluteUri(list, uri);
                 return;

@@ -694,7 +694,7 @@ namespace MuLauncher.Client
                 return new List<string> { _newsConfig.MasterRankingUrl };
             }
 
-            return BuildAzorRankingCandidates("resets", _newsConfig.MasterRankingUrl);
+            return BuildAzorRankingCandidates("masters", _newsConfig.MasterRankingUrl);
         }
 
         private bool ContainsAzorRankingTable(string html)

@@ -150,7 +150,8 @@ namespace MuLauncher.Client
         }
 
         /// <summary>
-        /// Returns true only with a frozen bitmap in the out parameter. Any exception, including
+        /// Returns true only with a bitmap in the out parameter, frozen once loaded (a web image
+        /// still downloading stays unfrozen). Any exception, including
         /// invalid base64 or a failed decode, yields false and null instead of propagating.
         /// </summary>
         private bool TryLoadBitmapSource(string source, out BitmapImage? bitmap)
@@ -207,7 +208,8 @@ namespace MuLauncher.Client
 
                 // A frozen bitmap cannot change and can be used from threads other than the one
                 // that created it.
-                image.Freeze();
+                if (!image.IsDownloading)
+                    image.Freeze();
                 bitmap = image;
                 return true;
             }
@@ -226,9 +228,11 @@ namespace MuLauncher.Client
                 return source;
 
             // Absolute non-file URIs such as http or https are returned unchanged. File URIs fall
-            // through to the path checks below.
+            // back to their local path.
             if (Uri.TryCreate(source, UriKind.Absolute, out var absoluteUri) && !absoluteUri.IsFile)
                 return source;
+            if (absoluteUri?.IsFile == true)
+                return absoluteUri.LocalPath;
 
             if (Path.IsPathRooted(source))
                 return source;

@@ -448,7 +448,7 @@ namespace MuLauncher.Admin
                         if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(destPath)))
                         {
                             try { System.IO.Directory.CreateDirectory(System.IO.Path.Combine(outputDir, "Data")); }
-                            catch { destPath = System.IO.Path.Combine(outputDir, "transparent_launcher.png"); config.TransparentLauncherImagePath = "transparent_launcher.png"; }
+                            catch { destPath = System.IO.Path.Combine(outputDir, "transparent_launcher.png"); if (fileInfo.Length >= 5242880) config.TransparentLauncherImagePath = "transparent_launcher.png"; }
                         }
 
                         // The copy overwrites any earlier file. If it fails, the configured path

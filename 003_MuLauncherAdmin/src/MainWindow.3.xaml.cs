@@ -43,11 +43,10 @@ namespace MuLauncher.Admin
                 if (child is TextBlock tb) return GetColorHex(tb.Foreground);
                 if (child is Panel nestedPanel)
                 {
-                    // The recursive call itself falls back to "#FFFFFF" rather than an empty
-                    // string, so the first nested panel always ends the search, even when it has
-                    // no text child.
+                    // With no text child the recursive call falls back to "#FFFFFF", which no
+                    // "#AARRGGBB" colour equals, and the search goes on to the next child.
                     var nested = GetPanelForegroundHex(nestedPanel);
-                    if (!string.IsNullOrEmpty(nested)) return nested;
+                    if (!string.IsNullOrEmpty(nested) && nested != "#FFFFFF") return nested;
                 }
                 if (child is Border border)
                 {

@@ -162,10 +162,9 @@ namespace MuLauncher.Admin
 
                 foreach (var pX in pointsX)
                 {
-                    // The gap is the smallest distance from the dragged element's left, right or
-                    // center to Val. Strict < keeps the first candidate on ties.
-                    double dist = Math.Min(Math.Abs(left - pX.Val), Math.Abs(dRight - pX.Val));
-                    dist = Math.Min(dist, Math.Abs(dCenterX - pX.Val));
+                    // The gap is how far the snap moves the element. Strict < keeps the first
+                    // candidate on ties.
+                    double dist = Math.Abs(left - pX.Snap);
 
                     if (dist < _bestDeltaX)
                     {
@@ -190,8 +189,7 @@ namespace MuLauncher.Admin
 
                 foreach (var pY in pointsY)
                 {
-                    double dist = Math.Min(Math.Abs(top - pY.Val), Math.Abs(dBottom - pY.Val));
-                    dist = Math.Min(dist, Math.Abs(dCenterY - pY.Val));
+                    double dist = Math.Abs(top - pY.Snap);
 
                     if (dist < _bestDeltaY)
                     {

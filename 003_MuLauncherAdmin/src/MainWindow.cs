@@ -332,7 +332,7 @@ namespace MuLauncher.Admin
                 httpClient.Timeout = TimeSpan.FromMinutes(5);
                 httpClient.DefaultRequestHeaders.UserAgent.ParseAdd("MuLauncher-Admin/3.7.3");
 
-                string token = "YOUR_DEPLOY_TOKEN";
+                string token = FtpDeployService.DeployScriptToken;
                 string query = $"?file={WebUtility.UrlEncode(zipName)}&token={WebUtility.UrlEncode(token)}";
 
                 LblStatus.Text = "Desplegando parche en el servidor...";
@@ -710,7 +710,7 @@ namespace MuLauncher.Admin
                 httpClient.Timeout = TimeSpan.FromSeconds(45);
                 httpClient.DefaultRequestHeaders.UserAgent.ParseAdd("MuLauncher-Admin/3.7.3");
 
-                string query = "?token=" + WebUtility.UrlEncode("YOUR_DEPLOY_TOKEN");
+                string query = "?token=" + WebUtility.UrlEncode(FtpDeployService.DeployScriptToken);
 
                 HostingSpaceInfo? phpSpace = null;
                 // Up to three tries, waiting 800 ms and then 1600 ms between them. Only a null

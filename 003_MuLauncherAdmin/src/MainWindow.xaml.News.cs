@@ -26,7 +26,7 @@ namespace MuLauncher.Admin
                     var serializer = new System.Xml.Serialization.XmlSerializer(typeof(NewsConfig));
                     // A failure in opening or parsing keeps the previous _newsConfig, because the
                     // assignment is never reached.
-                    using (var reader = new FileStream(openFileDialog.FileName, FileMode.Open))
+                    using (var reader = new FileStream(openFileDialog.FileName, FileMode.Open, FileAccess.Read))
                     {
                         // A null deserialization result becomes an empty NewsConfig, so
                         // _newsConfig is never left null.
@@ -51,7 +51,7 @@ namespace MuLauncher.Admin
                 if (File.Exists(NewsConfigFile))
                 {
                     var serializer = new System.Xml.Serialization.XmlSerializer(typeof(NewsConfig));
-                    using (var reader = new FileStream(NewsConfigFile, FileMode.Open))
+                    using (var reader = new FileStream(NewsConfigFile, FileMode.Open, FileAccess.Read))
                     {
                         _newsConfig = (NewsConfig)serializer.Deserialize(reader) ?? new NewsConfig();
                     }

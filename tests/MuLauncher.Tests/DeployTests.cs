@@ -80,9 +80,27 @@ public sealed class DeployTests : IClassFixture<HostingFixture>, IDisposable
         await ftp.EnsureDeployScriptAsync(remote);
 
         var response = await _http.GetAsync($"{_host.HttpBase}/token/deploy_patch.php?file=patch.zip&token=wrong");
+        var placeholder = await _http.GetAsync($"{_host.HttpBase}/token/deploy_patch.php?file=patch.zip&token=YOUR_DEPLOY_TOKEN");
 
         Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, placeholder.StatusCode);
         Assert.Equal((true, false), await ftp.CheckDeployArtifactsAsync(remote, "patch.zip"));
+    }
+
+    [Fact]
+    public async Task ManifestAndMirror_KeepTheManifestFromOutsideTheSourceFolder()
+    {
+        const string remote = "/public_html/mirror";
+        string source = Path.Combine(_local, "mirror");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(Path.Combine(source, "main.ini"), "[Main]\n");
+        string manifestPath = Path.Combine(_local, "manifest.json");
+        File.WriteAllText(manifestPath, "{}");
+
+        await _host.CreateFtpService().UploadManifestAndUpdateAsync(manifestPath, source, remote, new Progress<FtpProgress>());
+
+        Assert.True(File.Exists(Path.Combine(_host.PublicHtml, "mirror", "main.ini")));
+        Assert.Equal("{}", File.ReadAllText(Path.Combine(_host.PublicHtml, "mirror", "manifest.json")));
     }
 
     [Fact]

@@ -53,11 +53,6 @@ public static class DeployErrorFormatter
         // code switch is the fallback.
         var text = (body ?? "").Trim();
 
-        // Any body starting with "ERROR:" is returned as is, so the more specific "ERROR: ..."
-        // checks below never match; only the bare-text checks are reachable.
-        if (text.StartsWith("ERROR:", StringComparison.OrdinalIgnoreCase))
-            return text;
-
         if (text.Equals("Forbidden", StringComparison.OrdinalIgnoreCase))
             return "Acceso denegado al script de despliegue (token inválido o bloqueado por el servidor).";
 
@@ -82,6 +77,10 @@ public static class DeployErrorFormatter
 
         if (text.Equals("ERROR", StringComparison.OrdinalIgnoreCase))
             return "No se pudo abrir o descomprimir el ZIP en el servidor. Verifica que el archivo no esté corrupto.";
+
+        // Any other body starting with "ERROR:" is returned as is.
+        if (text.StartsWith("ERROR:", StringComparison.OrdinalIgnoreCase))
+            return text;
 
         // Status 0 means no HTTP reply was received; negative codes fall to the last arm.
         return statusCode switch

@@ -10,7 +10,7 @@ namespace MuLauncher.Admin.Services
     {
         public const string DeployScriptFileName = "deploy_patch.php";
         public const string DiskCheckScriptFileName = "check_disk.php";
-        public const string DeployScriptToken = "YOUR_DEPLOY_TOKEN";
+        public static readonly string DeployScriptToken = Guid.NewGuid().ToString("N");
 
         private readonly string _host;
         private readonly string _user;
@@ -494,11 +494,11 @@ HTACC;
             if (!await client.DirectoryExists(remotePath))
                 await client.CreateDirectory(remotePath);
 
+            await client.UploadDirectory(sourceDir, remotePath, FtpFolderSyncMode.Mirror, FtpRemoteExists.Overwrite, FtpVerify.None, null, progress);
+
             var fileName = Path.GetFileName(manifestPath);
             var remoteFile = remotePath.TrimEnd('/') + "/" + fileName;
             await client.UploadFile(manifestPath, remoteFile, FtpRemoteExists.Overwrite, false, FtpVerify.None, progress);
-
-            await client.UploadDirectory(sourceDir, remotePath, FtpFolderSyncMode.Mirror, FtpRemoteExists.Overwrite, FtpVerify.None, null, progress);
             await client.Disconnect();
         }
 
