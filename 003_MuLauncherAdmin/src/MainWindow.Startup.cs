@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using MuLauncher.Admin.Services;
 using MuLauncher.Core.Models;
 using MuLauncher.Core.Services;
@@ -393,7 +391,7 @@ public partial class MainWindow
         }
         TxtCustomBackground.Text = background;
 
-        // Botones transparentes de ventana
+        // Botones transparentes de ventana: UpdateSimulatorPreview los coloca desde estas cajas.
         TxtTransparentDragZoneHeight.Text = config.TransparentDragZoneHeight.ToString();
         TxtTransparentMinimizeX.Text = config.TransparentMinimizeButtonX.ToString();
         TxtTransparentMinimizeY.Text = config.TransparentMinimizeButtonY.ToString();
@@ -405,12 +403,6 @@ public partial class MainWindow
         TxtTransparentCloseWidth.Text = config.TransparentCloseButtonWidth.ToString();
         TxtTransparentCloseHeight.Text = config.TransparentCloseButtonHeight.ToString();
         TxtTransparentCloseOpacity.Text = config.TransparentCloseButtonOpacity.ToString();
-        PlaceSimElement(SimTransparentMinimizeButton, config.TransparentMinimizeButtonX, config.TransparentMinimizeButtonY,
-            config.TransparentMinimizeButtonWidth, config.TransparentMinimizeButtonHeight);
-        SimTransparentMinimizeButton.Opacity = Math.Clamp(config.TransparentMinimizeButtonOpacity, 0, 100) / 100.0;
-        PlaceSimElement(SimTransparentCloseButton, config.TransparentCloseButtonX, config.TransparentCloseButtonY,
-            config.TransparentCloseButtonWidth, config.TransparentCloseButtonHeight);
-        SimTransparentCloseButton.Opacity = Math.Clamp(config.TransparentCloseButtonOpacity, 0, 100) / 100.0;
 
         // Estilos, antes de los colores: LoadElementColors solo pinta los estilos editables.
         _startButtonStyle = StyleKeyOrDefault(config.StartButtonStyle);
@@ -429,18 +421,7 @@ public partial class MainWindow
 
         LoadElementColors(name => typeof(LauncherConfig).GetProperty(name)?.GetValue(config)?.ToString() ?? "");
         SetElementColor(SimServerVersion, config.ServerVersionBgColor, true);
-        if (!string.IsNullOrWhiteSpace(config.ServerTitleColor))
-        {
-            try
-            {
-                if (new BrushConverter().ConvertFromString(config.ServerTitleColor) is SolidColorBrush titleBrush)
-                    HeaderColorPreview.Background = titleBrush;
-            }
-            catch
-            {
-                // Color inválido: se mantiene el actual.
-            }
-        }
+        SetElementColor(HeaderColorPreview, config.ServerTitleColor, true);
 
         // Opacidades y bordes de las secciones del simulador
         _configForPreviewOpacityMarquee = config.MarqueeBgOpacity;
@@ -493,7 +474,6 @@ public partial class MainWindow
         RestoreCustomButtonsFromConfig(config.CustomButtons);
         RestoreCustomVideosFromConfig(config.CustomVideos);
 
-        ApplyLicenseDomainToUi();
         UpdateSimulatorPreview();
     }
 
@@ -522,7 +502,6 @@ public partial class MainWindow
             button.FontWeight = bold ? FontWeights.Bold : FontWeights.Normal;
 
         ApplyButtonVisualOptions(button, bgOpacity, hideBorder, hoverGlowColor, fontSize, disableHoverGlow, enableTextZoom);
-        button.Tag = cornerRadius;
         SetButtonCornerRadius(button, cornerRadius);
         PlaceSimElement(button, x, y, width, height);
     }
