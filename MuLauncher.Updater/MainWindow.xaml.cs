@@ -127,13 +127,13 @@ namespace MuLauncher.Updater
             if (!string.IsNullOrWhiteSpace(options.LaunchExe))
             {
                 var exePath = Path.Combine(targetDir, options.LaunchExe!);
-                var args2 = options.Mode == "admin" ? "--skip-updater" : "";
+                var launchArgs = options.Mode == "admin" ? "--skip-updater" : "";
                 try
                 {
                     Process.Start(new ProcessStartInfo
                     {
                         FileName = exePath,
-                        Arguments = args2,
+                        Arguments = launchArgs,
                         WorkingDirectory = Path.GetDirectoryName(exePath) ?? targetDir,
                         UseShellExecute = true
                     });
@@ -229,8 +229,8 @@ namespace MuLauncher.Updater
             {
                 if (parsed.Scheme.Equals("http", StringComparison.OrdinalIgnoreCase))
                 {
-                    var httpsAlt = new UriBuilder(parsed) { Scheme = "https", Port = parsed.IsDefaultPort ? -1 : parsed.Port }.Uri.ToString();
-                    list[0] = httpsAlt;
+                    var httpsUrl = new UriBuilder(parsed) { Scheme = "https", Port = parsed.IsDefaultPort ? -1 : parsed.Port }.Uri.ToString();
+                    list[0] = httpsUrl;
                 }
             }
 
