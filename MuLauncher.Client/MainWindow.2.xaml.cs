@@ -31,8 +31,8 @@ namespace MuLauncher.Client
     {
         private void ApplyPanelBorderStyle(Border panel, string borderHex, bool hideBorder, int bgOpacity)
         {
-            bool useFullBgAlpha = bgOpacity < 10;
-            if (hideBorder && useFullBgAlpha)
+            bool bgNearlyTransparent = bgOpacity < 10;
+            if (hideBorder && bgNearlyTransparent)
             {
                 panel.BorderThickness = new Thickness(0);
                 return;
@@ -426,7 +426,7 @@ namespace MuLauncher.Client
                 {
                     LauncherDiagnosticLog.Write($"[SelfUpdate] Intentando descarga desde '{candidate}'.");
                     using var request = new HttpRequestMessage(HttpMethod.Get, candidate);
-                    using var response = await _rankingHttp.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
+                    using var response = await _http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
                     if (!response.IsSuccessStatusCode)
                     {
                         LauncherDiagnosticLog.Write($"[SelfUpdate] Fallback por HTTP {(int)response.StatusCode} en '{candidate}'.");
@@ -631,7 +631,7 @@ namespace MuLauncher.Client
             {
                 return true;
             }
-            if (string.Equals(fileName, "launcher_diagnostic", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(fileName, LauncherDiagnosticLog.LogFileName, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
@@ -789,8 +789,8 @@ namespace MuLauncher.Client
                 return false;
             }
 
-            string rawAlias = (_config.ServerStatusIp ?? "").Trim();
-            if (string.IsNullOrWhiteSpace(rawAlias))
+            string rawAddress = (_config.ServerStatusIp ?? "").Trim();
+            if (string.IsNullOrWhiteSpace(rawAddress))
             {
                 return false;
             }
@@ -798,11 +798,11 @@ namespace MuLauncher.Client
             // Puerto por defecto si no se especifica.
             int defaultPort = _config.ServerStatusPort > 0 ? _config.ServerStatusPort : 55901;
 
-            string candidateHost = rawAlias;
+            string candidateHost = rawAddress;
             int candidatePort = defaultPort;
 
             // Si viene con protocolo, extraer el host/puerto de la URL.
-            if (rawAlias.Contains("://") && Uri.TryCreate(rawAlias, UriKind.Absolute, out var uri))
+            if (rawAddress.Contains("://") && Uri.TryCreate(rawAddress, UriKind.Absolute, out var uri))
             {
                 candidateHost = uri.Host;
                 if (uri.Port > 0 && uri.Port <= 65535)
@@ -813,7 +813,7 @@ namespace MuLauncher.Client
             else
             {
                 // Soporta 'host:puerto' embebido, IPv4 o dominio sin puerto.
-                string[] parts = rawAlias.Split('/', 2);
+                string[] parts = rawAddress.Split('/', 2);
                 string hostPort = parts[0].Trim();
 
                 candidateHost = hostPort;
@@ -855,7 +855,7 @@ namespace MuLauncher.Client
                 {
                     try
                     {
-                        using var response = await _rankingHttp.GetAsync(baseUrl + endpoint);
+                        using var response = await _http.GetAsync(baseUrl + endpoint);
                         if (!response.IsSuccessStatusCode)
                         {
                             continue;
@@ -1015,10 +1015,10 @@ namespace MuLauncher.Client
                 }
             }
 
-            int? tableFormatMatch = TryParseOnlineCountFromSidebarTables(content);
-            if (tableFormatMatch.HasValue)
+            int? fromSidebarTables = TryParseOnlineCountFromSidebarTables(content);
+            if (fromSidebarTables.HasValue)
             {
-                return tableFormatMatch.Value;
+                return fromSidebarTables.Value;
             }
 
             var legacyMatch = Regex.Match(content, @"(?i)\b(online|users|jugadores|conectados)\b\s*[:=]\s*(\d{1,6})\b");

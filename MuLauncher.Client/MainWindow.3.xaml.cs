@@ -405,7 +405,7 @@ namespace MuLauncher.Client
             var cfg = _config;
             if (cfg == null || cfg.CustomButtons.Count == 0) return;
 
-            int yOffset = 0;
+            int buttonIndex = 0;
 
             foreach (var cb in cfg.CustomButtons)
             {
@@ -418,14 +418,14 @@ namespace MuLauncher.Client
                 btn.Click += CustomButton_Click;
 
                 // Auto-detectar estilo: usar el guardado, o usar el predeterminado
-                var autoStyle = string.IsNullOrWhiteSpace(cb.StyleKey) ? "ClassicMinimal" : cb.StyleKey;
-                ApplyButtonStyle(btn, autoStyle);
-                ApplyButtonBold(btn, cb.IsBold, autoStyle);
+                var styleKey = string.IsNullOrWhiteSpace(cb.StyleKey) ? "ClassicMinimal" : cb.StyleKey;
+                ApplyButtonStyle(btn, styleKey);
+                ApplyButtonBold(btn, cb.IsBold, styleKey);
 
                 // Colores
                 var bg = string.IsNullOrWhiteSpace(cb.BgColor) ? cfg.NewsButtonBgColor : cb.BgColor;
                 var fg = string.IsNullOrWhiteSpace(cb.FgColor) ? cfg.NewsButtonFgColor : cb.FgColor;
-                SetButtonColor(btn, bg, fg, autoStyle);
+                SetButtonColor(btn, bg, fg, styleKey);
 
                 var hoverGlow = string.IsNullOrWhiteSpace(cb.HoverGlowColor) ? cfg.NewsButtonHoverGlowColor : cb.HoverGlowColor;
                 double fontSize = cb.FontSize > 0 ? cb.FontSize : cfg.NewsButtonFontSize;
@@ -450,7 +450,7 @@ namespace MuLauncher.Client
                     // plus a 5 pixel gap per position. With baseY 400 and height 30, the first
                     // button goes at 365 and the second at 330. The position counts every button,
                     // including ones placed at an explicit Y.
-                    double y = cb.Y > 0 ? cb.Y : baseY - (btn.Height + 5) * (yOffset + 1);
+                    double y = cb.Y > 0 ? cb.Y : baseY - (btn.Height + 5) * (buttonIndex + 1);
                     MoveToCanvas(btn, x, (int)y, (int)btn.Width, (int)btn.Height);
                 }
                 else if (ActionButtonsPanel != null)
@@ -462,7 +462,7 @@ namespace MuLauncher.Client
                 // The button is tracked even when no host panel exists, so ClearCustomButtons
                 // still sees it.
                 _customButtonControls.Add(btn);
-                yOffset++;
+                buttonIndex++;
             }
         }
 

@@ -114,10 +114,10 @@ namespace MuLauncher.Client
 
                 MessageBox.Show("Actualización descargada. El launcher se cerrará para aplicar los cambios y reiniciarse.", "Actualización", MessageBoxButton.OK, MessageBoxImage.Information);
 
-                var currentDirNow = MuLauncher.Core.Utilities.AppPaths.AppDirectory;
-                var scriptPathNow = Path.Combine(currentDirNow, "_selfupdate_pending", "apply_update.cmd");
+                var launcherDir = MuLauncher.Core.Utilities.AppPaths.AppDirectory;
+                var applyScriptPath = Path.Combine(launcherDir, "_selfupdate_pending", "apply_update.cmd");
 
-                if (!StartSelfUpdateScript(scriptPathNow, Environment.ProcessId))
+                if (!StartSelfUpdateScript(applyScriptPath, Environment.ProcessId))
                 {
                     LauncherDiagnosticLog.Write("[SelfUpdate] No se pudo iniciar el script de actualización.");
                     MessageBox.Show("No se pudo iniciar el proceso de actualización.\n\nEs posible que un antivirus esté bloqueando la ejecución. Añade el launcher a las excepciones e inténtalo de nuevo.", "Actualización", MessageBoxButton.OK, MessageBoxImage.Warning);

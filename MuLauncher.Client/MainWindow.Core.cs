@@ -296,7 +296,7 @@ namespace MuLauncher.Client
             // some other page moves on to the next URL.
             foreach (var url in urls)
             {
-                var candidateHtml = await FetchRankingHtmlWithRetryAsync(url);
+                var candidateHtml = await FetchHtmlWithRetryAsync(url);
                 if (string.IsNullOrWhiteSpace(candidateHtml))
                 {
                     continue;
@@ -355,7 +355,7 @@ namespace MuLauncher.Client
             string? html = null;
             foreach (var currentUrl in urls)
             {
-                var candidateHtml = await FetchRankingHtmlWithRetryAsync(currentUrl);
+                var candidateHtml = await FetchHtmlWithRetryAsync(currentUrl);
                 if (string.IsNullOrWhiteSpace(candidateHtml))
                 {
                     continue;
@@ -410,7 +410,7 @@ namespace MuLauncher.Client
             string? html = null;
             foreach (var url in urls)
             {
-                var candidateHtml = await FetchRankingHtmlWithRetryAsync(url);
+                var candidateHtml = await FetchHtmlWithRetryAsync(url);
                 if (string.IsNullOrWhiteSpace(candidateHtml))
                 {
                     continue;
@@ -480,7 +480,7 @@ namespace MuLauncher.Client
             MasterRankingList.ItemsSource = BuildMasterErrorList();
         }
 
-        private async Task<string?> FetchRankingHtmlWithRetryAsync(string url)
+        private async Task<string?> FetchHtmlWithRetryAsync(string url)
         {
             if (string.IsNullOrWhiteSpace(url))
             {
@@ -496,7 +496,7 @@ namespace MuLauncher.Client
                 // path as network exceptions.
                 try
                 {
-                    using var response = await _rankingHttp.GetAsync(url);
+                    using var response = await _http.GetAsync(url);
                     if (!response.IsSuccessStatusCode)
                     {
                         throw new Exception("HTTP error");
@@ -742,8 +742,8 @@ namespace MuLauncher.Client
                 // The name comes from the first cell containing a link, or from the first cell if
                 // none has one. If nothing is extracted, the first non-numeric text is used, and
                 // "-" if there is none.
-                var firstCell = cells.FirstOrDefault(c => Regex.IsMatch(c, "<a\\b", RegexOptions.IgnoreCase)) ?? cells.FirstOrDefault() ?? "";
-                var character = ExtractCharacterNameFromCell(firstCell);
+                var nameCell = cells.FirstOrDefault(c => Regex.IsMatch(c, "<a\\b", RegexOptions.IgnoreCase)) ?? cells.FirstOrDefault() ?? "";
+                var character = ExtractCharacterNameFromCell(nameCell);
                 if (string.IsNullOrWhiteSpace(character))
                 {
                     character = nonNumeric.FirstOrDefault() ?? "-";
@@ -855,8 +855,8 @@ namespace MuLauncher.Client
                 var numeric = rawValues.Where(IsNumeric).ToList();
                 var nonNumeric = rawValues.Where(t => !IsNumeric(t)).ToList();
 
-                var firstCell = cells.FirstOrDefault(c => Regex.IsMatch(c, "<a\\b", RegexOptions.IgnoreCase)) ?? cells.FirstOrDefault() ?? "";
-                var character = ExtractCharacterNameFromCell(firstCell);
+                var nameCell = cells.FirstOrDefault(c => Regex.IsMatch(c, "<a\\b", RegexOptions.IgnoreCase)) ?? cells.FirstOrDefault() ?? "";
+                var character = ExtractCharacterNameFromCell(nameCell);
                 if (string.IsNullOrWhiteSpace(character))
                 {
                     character = nonNumeric.FirstOrDefault() ?? "-";

@@ -112,7 +112,7 @@ namespace MuLauncher.Client
             }
 
             string baseUrl = NormalizeUrlInput(_newsConfig.NewsCmsBaseUrl);
-            string? html = await FetchRankingHtmlWithRetryAsync(baseUrl);
+            string? html = await FetchHtmlWithRetryAsync(baseUrl);
             if (string.IsNullOrWhiteSpace(html))
             {
                 return;

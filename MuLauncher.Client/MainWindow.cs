@@ -389,15 +389,7 @@ namespace MuLauncher.Client
                     new Uri("Resources/ProgressBarStyles.xaml", UriKind.Relative)
                 };
 
-                var loaded = false;
-                foreach (var candidate in candidates)
-                {
-                    if (Application.Current.Resources.MergedDictionaries.Any(d => d.Source != null && d.Source.ToString().Contains("ProgressBarStyles")))
-                    {
-                        loaded = true;
-                        break;
-                    }
-                }
+                var loaded = Application.Current.Resources.MergedDictionaries.Any(d => d.Source != null && d.Source.ToString().Contains("ProgressBarStyles"));
 
                 if (!loaded)
                 {
@@ -807,8 +799,8 @@ namespace MuLauncher.Client
                                         childTextBlock.Foreground = brush;
                                     else
                                     {
-                                        if (border.Child is System.Windows.Controls.Panel childPanel2)
-                                            SetPanelForeground(childPanel2, brush);
+                                        if (border.Child is System.Windows.Controls.Panel borderChildPanel)
+                                            SetPanelForeground(borderChildPanel, brush);
                                     }
                                 }
                             }

@@ -36,7 +36,7 @@ namespace MuLauncher.Client
         private double _marqueeX = 0;
         private DispatcherTimer? _rankingTimer;
         private bool _isRankingRefreshing = false;
-        private readonly HttpClient _rankingHttp = new HttpClient();
+        private readonly HttpClient _http = new HttpClient();
         private readonly MediaPlayer _buttonClickPlayer = new MediaPlayer();
         private DateTime _lastButtonSoundAt = DateTime.MinValue;
         private string? _buttonClickSoundPath;
@@ -59,8 +59,8 @@ namespace MuLauncher.Client
             _buttonClickPlayer.MediaFailed += (_, _) => _isButtonClickSoundReady = false;
             _buttonClickPlayer.MediaOpened += (_, _) => _isButtonClickSoundReady = true;
             TryInitializeButtonClickSound();
-            // Ranking requests give up after 6 seconds.
-            _rankingHttp.Timeout = TimeSpan.FromSeconds(6);
+            // Requests through this shared client give up after 6 seconds.
+            _http.Timeout = TimeSpan.FromSeconds(6);
             try
             {
                 var loader = new Services.ConfigLoader();
