@@ -50,8 +50,8 @@ namespace MuLauncher.Admin
         {
             try
             {
-                AssemblyName nameObj = new AssemblyName(args.Name);
-                string shortName = nameObj.Name ?? "";
+                AssemblyName assemblyName = new AssemblyName(args.Name);
+                string shortName = assemblyName.Name ?? "";
 
                 // An empty short name could only build a path like "Libs\.dll", so it is rejected
                 // first.
@@ -62,7 +62,7 @@ namespace MuLauncher.Admin
                 // Los ensamblados satélite se buscan en Languages\<cultura>.
                 if (shortName.EndsWith(".resources"))
                 {
-                    var culture = nameObj.CultureInfo?.Name;
+                    var culture = assemblyName.CultureInfo?.Name;
                     if (!string.IsNullOrEmpty(culture))
                     {
                         string cultPath = Path.Combine(baseDir, "Languages", culture,

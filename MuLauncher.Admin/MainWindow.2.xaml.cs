@@ -1,5 +1,3 @@
-global using WindowsColorConverter = System.Windows.Media.ColorConverter;
-
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -16,8 +14,6 @@ using MuLauncher.Core.Utilities;
 using System.Net.Http;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using MediaColor = System.Windows.Media.Color;
-using WpfColor = System.Windows.Media.Color; // Alias for the WPF Color
 
 using System.Runtime.CompilerServices;
 
@@ -102,7 +98,7 @@ namespace MuLauncher.Admin
                     RegisterUrl = BuildUrlFromDomainAndPath(licenseDomain, TxtRegisterPath.Text ?? ""),
                     PatchListUrl = BuildManifestUrl(),
                     LauncherBackgroundUrl = transparentEnabled ? "" : selectedSource,
-                    UseTransparentLauncher = RbDimensionHDTransparent?.IsChecked == true,
+                    UseTransparentLauncher = transparentEnabled,
                     TransparentLauncherImagePath = transparentEnabled ? selectedSource : "",
                     TransparentDragZoneHeight = int.TryParse(TxtTransparentDragZoneHeight?.Text, out var tdh) ? tdh : 48,
                     TransparentMinimizeButtonX = int.TryParse(TxtTransparentMinimizeX?.Text, out var tmx) ? tmx : 994,
@@ -307,7 +303,7 @@ namespace MuLauncher.Admin
                     CustomVideos = BuildCustomVideosFromSimulator()
                 };
 
-                // 2. Validaciones
+                // Validaciones
                 if (config.EnableServerStatus)
                 {
                     // The IP and port are only required when server status is enabled. Otherwise,
@@ -342,7 +338,7 @@ namespace MuLauncher.Admin
                     return;
                 }
 
-                // 3. Preparar directorio y archivos extra (Fondo)
+                // Preparar directorio y archivos extra (Fondo)
                 var outputDir = AppPaths.AppDirectory;
 
                 // Si estamos ejecutando desde la carpeta Data (caso vivo), subir un nivel
@@ -401,7 +397,7 @@ namespace MuLauncher.Admin
                         // folder instead of inside Data.
                         if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(destPath)))
                         {
-                            try { System.IO.Directory.CreateDirectory(System.IO.Path.Combine(outputDir, "Data")); }
+                            try { System.IO.Directory.CreateDirectory(destDir); }
                             catch { destPath = System.IO.Path.Combine(outputDir, "fondo.png"); }
                         }
 
@@ -447,7 +443,7 @@ namespace MuLauncher.Admin
 
                         if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(destPath)))
                         {
-                            try { System.IO.Directory.CreateDirectory(System.IO.Path.Combine(outputDir, "Data")); }
+                            try { System.IO.Directory.CreateDirectory(destDir); }
                             catch { destPath = System.IO.Path.Combine(outputDir, "transparent_launcher.png"); if (fileInfo.Length >= 5242880) config.TransparentLauncherImagePath = "transparent_launcher.png"; }
                         }
 
@@ -463,7 +459,7 @@ namespace MuLauncher.Admin
                     }
                 }
 
-                // 4. Compilar la DLL
+                // Compilar la DLL
                 var outDllPath = System.IO.Path.Combine(outputDir, "Launcher.Config.dll");
                 // The library is written into the resolved output folder and replaces any existing
                 // file of the same name. On failure, the error text comes from the compiler

@@ -392,9 +392,7 @@ namespace MuLauncher.Admin
                             ? _newsConfig.MasterRankingTextColor
                             : _selectedElement.Name == "SimMappedNewsPanel"
                                 ? _newsConfig.NewsPanelItemColor
-                                : _selectedElement.Name == "SimMarquee"
-                                    ? GetElementForeground(_selectedElement)
-                                    : GetElementForeground(_selectedElement);
+                                : GetElementForeground(_selectedElement);
                 if (TxtElemFgColor != null) TxtElemFgColor.SelectedColor = GetSolidBrushFromHex(hex, Brushes.White);
                 ApplyRankingOptionsToPanel();
             }

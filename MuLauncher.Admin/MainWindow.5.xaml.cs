@@ -116,10 +116,9 @@ public partial class MainWindow : Window
             {
                 // In OneDrive mode the work folder may be a temporary copy, and both the manifest
                 // and the zip are built from it, so they describe the same files.
-                string workDir = PatchOutputService.PrepareWorkingSourceDirectory(sourceDir, oneDriveMode,
-                    msg => Dispatcher.Invoke(() => LblStatus.Text = msg));
+                string workDir = PatchOutputService.PrepareWorkingSourceDirectory(sourceDir, oneDriveMode, SetStatus);
 
-                Dispatcher.Invoke(() => LblStatus.Text = "Generando Manifiesto firmado (calculando CRC32)...");
+                SetStatus("Generando Manifiesto firmado (calculando CRC32)...");
 
                 SignedUpdateManifest manifest = _builderService.BuildAndSignManifest(workDir, baseUrl);
                 string manifestPath = Path.Combine(outputDir, "manifest.json");

@@ -277,9 +277,9 @@ namespace MuLauncher.Admin
             if (!altDown) return;
 
             bool handled = false;
-            Key pKey = e.Key == Key.System ? e.SystemKey : e.Key;
+            Key key = e.Key == Key.System ? e.SystemKey : e.Key;
 
-            switch (pKey)
+            switch (key)
             {
                 case Key.H: // Horizontal Snap
                     // Alt+H applies only the Y snap (Top); Alt+V applies only the X snap (Left).

@@ -69,14 +69,14 @@ public partial class MainWindow
         // A new button copies the look of the news button so it matches the current theme. These
         // assignments run after ApplyStyleToSimButton so they override the style's colors. When
         // SimNewsButton is null the style colors remain.
-        if (SimNewsButton?.Background is Brush newButtonBackground)
+        if (SimNewsButton?.Background is Brush newsButtonBackground)
         {
-            button.Background = newButtonBackground;
+            button.Background = newsButtonBackground;
         }
 
-        if (SimNewsButton?.Foreground is Brush newButtonForeground)
+        if (SimNewsButton?.Foreground is Brush newsButtonForeground)
         {
-            button.Foreground = newButtonForeground;
+            button.Foreground = newsButtonForeground;
         }
 
         ApplyButtonVisualOptions(
@@ -138,7 +138,6 @@ public partial class MainWindow
 
             videoInfo.Url = url;
             videoInfo.StartMuted = startMuted;
-            _customVideos[_selectedElement] = videoInfo;
 
             // The edit dialog updates the panel's captions by position: child 1 of the grid is the
             // StackPanel, and inside it child 1 is the URL text and child 2 the audio text, as

@@ -458,7 +458,7 @@ namespace MuLauncher.Admin
         }
 
         /// <summary>
-        /// Fills the ranking options (ids 117-131) for the selected element. Ranking lists and the
+        /// Fills the ranking options for the selected element. Ranking lists and the
         /// mapped news panel read NewsConfig and show the title, column and preview-mode editors;
         /// the marquee and the server panels read the element and show the border editors where
         /// the config has a border (marquee, server status).

@@ -452,7 +452,7 @@ namespace MuLauncher.Admin
         /// Le extrae el TextBlock hijo visual del marquee compuesto por la Viewbox.
         /// </summary>
         private TextBlock GetSimMarqueeTextBlock() =>
-            (SimMarquee as Decorator)?.Child as TextBlock;
+            SimMarquee?.Child as TextBlock;
 
         /// <summary>Devuelve el tamaño de fuente actual del simulador del marquee (en px).</summary>
         private int GetSimMarqueeFontSize()

@@ -780,7 +780,7 @@ namespace MuLauncher.Admin
             {
                 // The disk-check script is removed whatever the outcome, including exceptions;
                 // errors while deleting it are ignored.
-                try { await ftpService.DeleteRemoteFileAsync(remotePath, "check_disk.php"); } catch { }
+                try { await ftpService.DeleteRemoteFileAsync(remotePath, FtpDeployService.DiskCheckScriptFileName); } catch { }
             }
 
             // Reached when neither cPanel nor the script gave any answer.

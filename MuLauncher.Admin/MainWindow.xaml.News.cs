@@ -279,11 +279,11 @@ namespace MuLauncher.Admin
 
         private void UpdateRankingCmsUiState()
         {
-            var sydanor = RbRankingCmsAzor?.IsChecked == true;
+            var isAzor = RbRankingCmsAzor?.IsChecked == true;
             if (TxtRankingCmsBaseLabel != null)
-                TxtRankingCmsBaseLabel.Visibility = sydanor ? Visibility.Visible : Visibility.Collapsed;
+                TxtRankingCmsBaseLabel.Visibility = isAzor ? Visibility.Visible : Visibility.Collapsed;
             if (TxtRankingCmsBaseUrl != null)
-                TxtRankingCmsBaseUrl.Visibility = sydanor ? Visibility.Visible : Visibility.Collapsed;
+                TxtRankingCmsBaseUrl.Visibility = isAzor ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void UpdateSimulatorPreview()
@@ -529,9 +529,9 @@ namespace MuLauncher.Admin
 
             if (SimDropdownNewsTitle != null)
             {
-                var defaultT = TryFindResource("NewsDropdownDefaultTitle") as string ?? "Últimas Noticias";
+                var fallbackTitle = TryFindResource("NewsDropdownDefaultTitle") as string ?? "Últimas Noticias";
                 SimDropdownNewsTitle.Text = string.IsNullOrWhiteSpace(TxtDropdownButtonTitle.Text)
-                    ? defaultT
+                    ? fallbackTitle
                     : TxtDropdownButtonTitle.Text.Trim();
             }
 
@@ -592,16 +592,16 @@ namespace MuLauncher.Admin
                 tb.FontStyle,
                 tb.FontWeight,
                 tb.FontStretch);
-            var dpi = 1.0;
+            var pixelsPerDip = 1.0;
             try
             {
                 // When the TextBlock is hidden, the DPI is read from the Border. The catch keeps
                 // the fallback of 1.0 when the visual is not yet connected to a presentation
                 // source.
                 Visual dpiVisual = tb.IsVisible ? tb : border;
-                var dip = VisualTreeHelper.GetDpi(dpiVisual);
-                if (dip.PixelsPerDip > 0)
-                    dpi = dip.PixelsPerDip;
+                var dpiScale = VisualTreeHelper.GetDpi(dpiVisual);
+                if (dpiScale.PixelsPerDip > 0)
+                    pixelsPerDip = dpiScale.PixelsPerDip;
             }
             catch
             {
@@ -616,7 +616,7 @@ namespace MuLauncher.Admin
                 typeface,
                 fontSize,
                 Brushes.Black,
-                dpi);
+                pixelsPerDip);
 
             // Chrome adds the top and bottom border thickness, the TextBlock's vertical margins
             // and 8 units of padding. With a 1 unit border and zero margins that is 1 + 1 + 0 + 0

@@ -30,12 +30,9 @@ using Uri = System.Uri;
 using FrameworkElement = System.Windows.FrameworkElement;
 using VisualTreeHelper = System.Windows.Media.VisualTreeHelper;
 using Stretch = System.Windows.Media.Stretch;
-using Int32 = System.Int32;
-using Double = System.Double;
 using CornerRadiusConverter = System.Windows.CornerRadiusConverter;
 using BrushConverter = System.Windows.Media.BrushConverter;
 using Rect = System.Windows.Rect;
-using int32 = System.Int32;
 
 namespace MuLauncher.Admin;
 
@@ -304,24 +301,6 @@ public partial class MainWindow
         SetElementColor(SimMarquee, getVal("MarqueeBgColor"), true);
         SetElementColor(SimMarquee, getVal("MarqueeFgColor"), false);
         SetElementBorderColor(SimMarquee, getVal("MarqueeBorderColor"));
-
-        // The same border colour was already applied just above through SetElementBorderColor, so
-        // this block assigns the same brush again.
-        if (SimMarquee != null && !string.IsNullOrEmpty(getVal("MarqueeBorderColor")))
-        {
-            try
-            {
-                var brushConverter = new System.Windows.Media.BrushConverter();
-                if (brushConverter.ConvertFrom(getVal("MarqueeBorderColor")) is System.Windows.Media.SolidColorBrush brush)
-                {
-                    SimMarquee.BorderBrush = brush;
-                }
-            }
-            catch
-            {
-                // Silent - usar color por defecto si hay error
-            }
-        }
 
         // Dropdown News
         SetElementColor(SimDropdownNews, getVal("DropdownNewsBgColor"), true);

@@ -121,25 +121,25 @@ public partial class MainWindow
     // -----------------------------------------------------------------------
 
     private List<Uri> BuildDeployScriptUrlCandidates(string baseUrl, string ftpHost, string remotePath)
-        => BuildScriptUrlCandidates(baseUrl, ftpHost, remotePath, "deploy_patch.php");
+        => BuildScriptUrlCandidates(baseUrl, ftpHost, remotePath, FtpDeployService.DeployScriptFileName);
 
     private List<Uri> BuildDiskCheckScriptUrlCandidates(string baseUrl, string ftpHost, string remotePath)
-        => BuildScriptUrlCandidates(baseUrl, ftpHost, remotePath, "check_disk.php");
+        => BuildScriptUrlCandidates(baseUrl, ftpHost, remotePath, FtpDeployService.DiskCheckScriptFileName);
 
     private List<Uri> BuildScriptUrlCandidates(string baseUrl, string ftpHost, string remotePath, string scriptFileName)
     {
-        List<string> bases = [];
+        List<string> scriptUrls = [];
         List<string> webPathCandidates = BuildWebPathCandidates(remotePath);
 
-        TryAddScriptUrlCandidate(bases, baseUrl, scriptFileName);
+        TryAddScriptUrlCandidate(scriptUrls, baseUrl, scriptFileName);
 
         string licenseHost = (_licenseDomainHost ?? "").Trim().ToLowerInvariant();
         if (!string.IsNullOrWhiteSpace(licenseHost))
         {
             foreach (string webPath in webPathCandidates)
             {
-                TryAddScriptUrlCandidate(bases, "https://" + licenseHost + webPath, scriptFileName);
-                TryAddScriptUrlCandidate(bases, "http://" + licenseHost + webPath, scriptFileName);
+                TryAddScriptUrlCandidate(scriptUrls, "https://" + licenseHost + webPath, scriptFileName);
+                TryAddScriptUrlCandidate(scriptUrls, "http://" + licenseHost + webPath, scriptFileName);
             }
         }
 
@@ -147,8 +147,8 @@ public partial class MainWindow
         {
             foreach (string webPath in webPathCandidates)
             {
-                TryAddScriptUrlCandidate(bases, "https://" + host + webPath, scriptFileName);
-                TryAddScriptUrlCandidate(bases, "http://" + host + webPath, scriptFileName);
+                TryAddScriptUrlCandidate(scriptUrls, "https://" + host + webPath, scriptFileName);
+                TryAddScriptUrlCandidate(scriptUrls, "http://" + host + webPath, scriptFileName);
             }
         }
 
@@ -156,19 +156,19 @@ public partial class MainWindow
         // The raw "ftp." host is added only when no earlier candidate already mentions it, as a
         // last resort after the host with "ftp." removed.
         if (rawFtpHost.StartsWith("ftp.", StringComparison.OrdinalIgnoreCase) &&
-            !bases.Any(c => c.Contains(rawFtpHost, StringComparison.OrdinalIgnoreCase)))
+            !scriptUrls.Any(c => c.Contains(rawFtpHost, StringComparison.OrdinalIgnoreCase)))
         {
             foreach (string webPath in webPathCandidates)
             {
-                TryAddScriptUrlCandidate(bases, "https://" + rawFtpHost + webPath, scriptFileName);
-                TryAddScriptUrlCandidate(bases, "http://" + rawFtpHost + webPath, scriptFileName);
+                TryAddScriptUrlCandidate(scriptUrls, "https://" + rawFtpHost + webPath, scriptFileName);
+                TryAddScriptUrlCandidate(scriptUrls, "http://" + rawFtpHost + webPath, scriptFileName);
             }
         }
 
         // Duplicates are dropped case-insensitively with first occurrence kept, so the order of
         // the blocks above sets the order scripts are tried: site address, license host, FTP host
         // variants, raw FTP host.
-        return bases.Distinct(StringComparer.OrdinalIgnoreCase)
+        return scriptUrls.Distinct(StringComparer.OrdinalIgnoreCase)
             .Select(u => new Uri(u, UriKind.Absolute))
             .ToList();
     }
