@@ -1,6 +1,4 @@
-using System;
-using System.IO;
-using MuLauncher.Core.Utilities;
+using MuLauncher.Client.Services;
 
 namespace MuLauncher.Admin.Services
 {
@@ -12,22 +10,6 @@ namespace MuLauncher.Admin.Services
     {
         public const string LogFileName = "admin_diagnostic";
 
-        /// <summary>
-        /// Appends one line per call, stamped with local time. Every failure, including a missing
-        /// folder or a locked file, is swallowed.
-        /// </summary>
-        public static void Write(string message)
-        {
-            try
-            {
-                string logPath = Path.Combine(AppPaths.AppDirectory, LogFileName);
-                string line = $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {message}{Environment.NewLine}";
-                File.AppendAllText(logPath, line);
-            }
-            catch
-            {
-                // El log nunca debe romper el despliegue.
-            }
-        }
+        public static void Write(string message) => LauncherDiagnosticLog.Write(LogFileName, message);
     }
 }

@@ -12,15 +12,17 @@ namespace MuLauncher.Client.Services
     {
         public const string LogFileName = "launcher_diagnostic";
 
+        public static void Write(string message) => Write(LogFileName, message);
+
         /// <summary>
-        /// Appends one line per call, stamped with local time. Every failure, including a missing
-        /// folder or a locked file, is swallowed.
+        /// Appends one line per call to logFileName, stamped with local time. Every failure,
+        /// including a missing folder or a locked file, is swallowed.
         /// </summary>
-        public static void Write(string message)
+        public static void Write(string logFileName, string message)
         {
             try
             {
-                string logPath = Path.Combine(AppPaths.AppDirectory, LogFileName);
+                string logPath = Path.Combine(AppPaths.AppDirectory, logFileName);
                 string line = $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {message}{Environment.NewLine}";
                 File.AppendAllText(logPath, line);
             }
